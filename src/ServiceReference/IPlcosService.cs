@@ -26,6 +26,7 @@ namespace KNmPlcosBD.ServiceReference
         [OperationContract(Action = "http://kactus/IKNmPlcosWCF/AS_DataRequest", ReplyAction = "http://kactus/IKNmPlcosWCF/AS_DataRequestResponse")]
         Object AS_DataRequest(string ProviderName, object[] Data);
         
+        [ServiceKnownType(typeof(object[]))]
         [OperationContract(Action = "http://kactus/IKNmPlcosWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmPlcosWCF/AS_GetProviderNamesResponse")]
         Object AS_GetProviderNames();
         

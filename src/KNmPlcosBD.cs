@@ -20,7 +20,7 @@ namespace KNmPlcosBD
 		/// The two values are passed straight to ServiceWrapper to build the channel. They are also
 		/// stored so a reconnect can rebuild the same channel.
 		/// </summary>
-		void Set_Appserver(String valueA, String valueB);
+		void Set_Appserver(String server, String service);
 		/// <summary>
 		/// Returns the server's result code. InicializaServer treats 1 as a failed login and
 		/// reports p_txtError.
@@ -50,8 +50,8 @@ namespace KNmPlcosBD
 		private Object g_data_in;
 		private Object g_data_out;
 		private string g_Txterror;
-		private String g_valueA;
-		private String g_valueB;
+		private String g_server;
+		private String g_service;
 		/// <summary>
 		/// This text is shown to the user when a call fails for lost connection or timeout and no
 		/// reconnect is attempted.
@@ -70,7 +70,7 @@ namespace KNmPlcosBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_server, g_service);
 			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
 				throw (new COMException(g_Txterror));
 			}
@@ -79,14 +79,14 @@ namespace KNmPlcosBD
 		/// <summary>
 		/// Each call replaces the channel with a new one. The previous channel is not closed here.
 		/// </summary>
-		public void Set_Appserver(String valueA, String valueB)
+		public void Set_Appserver(String server, String service)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_server = server;
+			g_service = service;
 
             // The session contract needs one channel per session. Calls made after this use the
             // new session, which has no login until ProgramLogin runs.
-            com = new ServiceWrapper<IPlcosService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IPlcosService>(server, service).Channel;
 		}
 
 		private void OnChannelFaulted(object sender, EventArgs e)

@@ -165,7 +165,7 @@ namespace KNmPlcosBD
             }
 
             object[] objArrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 objArrParams = (object[])Params;
             }
@@ -481,8 +481,6 @@ namespace KNmPlcosBD
                 Object[] arrPDataOUT;
                 com.BuscarPathProgramaArreglo(data_in, pStParams, pStTipUsua, pStCodUsua, out arrPDataOUT);
                 pDataOUT = arrPDataOUT;
-
-				return;
 			}
 			catch (FaultException e)
 			{
@@ -507,8 +505,7 @@ namespace KNmPlcosBD
 			 try
 			 {
 				Object[] data_in = (Object[])(pDataIN);
-				int result = com.GenerarRMT(data_in);
-				return result;
+				return com.GenerarRMT(data_in);
 			 }
 			 catch (FaultException e)
 			 {

@@ -22,8 +22,8 @@ namespace KNmPlcosBD
 		/// </summary>
 		void Set_Appserver(String server, String service);
 		/// <summary>
-		/// Returns the server's result code. InicializaServer treats 1 as a failed login and
-		/// reports p_txtError.
+		/// Returns the server's result code, or 1 with the error's text when the call fails for lost
+		/// connection or timeout. InicializaServer treats 1 as a failed login and reports p_txtError.
 		/// </summary>
 		int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
 		int Generic(Object pDataIN, out Object pDataOUT);
@@ -77,12 +77,15 @@ namespace KNmPlcosBD
 		}
 
 		/// <summary>
-		/// Each call replaces the channel with a new one. The previous channel is not closed here.
+		/// Each call replaces the channel with a new one. The previous channel, often faulted by then,
+		/// is aborted.
 		/// </summary>
 		public void Set_Appserver(String server, String service)
 		{
 			g_server = server;
 			g_service = service;
+			if (com != null)
+				((IClientChannel)com).Abort();
 
             // The session contract needs one channel per session. Calls made after this use the
             // new session, which has no login until ProgramLogin runs.
@@ -137,9 +140,8 @@ namespace KNmPlcosBD
 			}
 			catch (TimeoutException e)
 			{
-				InicializaServer();
-				result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return (result == null) ? DBNull.Value : result;
+				// The server may have applied the update already, so it is not sent again.
+				throw (new COMException(e.GetType().FullName + this.Message));
 			}
 			catch (Exception e)
 			{
@@ -369,13 +371,13 @@ namespace KNmPlcosBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
 				p_data_out = 0;
 				p_txtError = e.Message;
-				return 0;
+				return 1;
 			}
 			catch (Exception e)
 			{
@@ -575,12 +577,8 @@ namespace KNmPlcosBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                Object[] data_in = (Object[])(pDataIN);
-                Object[] data_out;
-                int result = com.EjecutarSQL(data_in, out data_out, out pStError);
-                pDataOUT = data_out;
-                return result;
+                // The server may have run the statement already, so it is not sent again.
+                throw (new COMException(e.GetType().FullName + "  " + this.Message));
             }
             catch (Exception e)
 			{

@@ -60,6 +60,8 @@ namespace KNmPlcosBD.Tests
 			Assert.Equal(new object[] { User }, dataOut);
 			Assert.Equal(1, plcos.ProgramLogin(new object[] { User, "otra" }, out dataOut, out error));
 			Assert.Equal("Usuario o clave incorrectos", error);
+			RestartServer(Password);
+			Assert.Equal(1, plcos.ProgramLogin(new object[] { User, Password }, out dataOut, out error));
 		}
 
 		[Fact]
@@ -185,7 +187,7 @@ namespace KNmPlcosBD.Tests
 			object parameters = "";
 			Assert.Equal(new object[] { "r" }, plcos.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref parameters, ref owner));
 			RestartServer("otra");
-			COMException e = Assert.Throws<COMException>(() => plcos.AS_ApplyUpdates("reconexion", "s", 0, out errorCount, ref owner));
+			COMException e = Assert.Throws<COMException>(() => plcos.AS_GetRecords("reconexion", -1, out recsOut, 0, "", ref parameters, ref owner));
 			Assert.Equal("Usuario o clave incorrectos", e.Message);
 		}
 
@@ -194,13 +196,21 @@ namespace KNmPlcosBD.Tests
 		{
 			object dataOut, parameters = "";
 			string error;
-			int recsOut;
+			int recsOut, errorCount;
 			plcos.ProgramLogin(new object[] { User, "otra" }, out dataOut, out error);
 			COMException e = Assert.Throws<COMException>(() => plcos.AS_GetRecords("clientes", -1, out recsOut, 0, "", ref parameters, ref owner));
 			Assert.Equal("La sesión no ha ingresado: llame primero a ProgramLogin", e.Message);
-			RestartServer(Password);
-			e = Assert.Throws<COMException>(() => plcos.BuscarFechaServidor());
-			Assert.Contains("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+			// A timed out update or statement may have been applied, so it is reported, not repeated.
+			Action[] calls = { () => plcos.BuscarFechaServidor(), () => plcos.AS_ApplyUpdates("inactividad", "x", 0, out errorCount, ref owner),
+				() => plcos.EjecutarSQL(new object[] { "DELETE FROM clientes" }, out dataOut, out error) };
+			foreach (Action call in calls)
+			{
+				RestartServer(Password);
+				e = Assert.Throws<COMException>(call);
+				Assert.Contains("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
+				plcos.Set_Appserver("localhost:" + port, Service);
+				plcos.ProgramLogin(new object[] { User, Password }, out dataOut, out error);
+			}
 		}
 	}
 }
